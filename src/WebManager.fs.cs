@@ -3,10 +3,11 @@ using System.Diagnostics;
 using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Operators = Microsoft.FSharp.Core.Operators;
-using Unchecked = Microsoft.FSharp.Core.Unchecked;
+using Unchecked = Microsoft.FSharp.Core.Operators.Unchecked;
 using System.Reflection.Emit;
 using Microsoft.FSharp.Collections;
 using System.ComponentModel.DataAnnotations;
@@ -22,6 +23,14 @@ public static partial class WebManager
     // Delay defers the GetContextAsync call until the async is started, so building Serve does not
     // wait for a request.
     return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<TResult>((FSharpFunc<Unit, FSharpAsync<TResult>>) new WebManager.ServeLoop<TResult>(listener));
+  }
+
+  internal static void handle(HttpListenerContext context)
+  {
+    string[] segments = ArrayModule.Filter<string>((FSharpFunc<string, bool>) WebManager.IsNotEmpty.Instance, context.Request.Url.AbsolutePath.Split('/'));
+    byte[] bytes = Encoding.UTF8.GetBytes(string.Join("\n", segments));
+    context.Response.ContentType = "text/plain";
+    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
   }
 
   [Serializable]
