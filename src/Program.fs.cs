@@ -14,7 +14,7 @@ public static class Program
     HttpListener listener = new HttpListener();
     listener.Prefixes.Add(argv.Length > 0 ? argv[0] : "http://localhost:8080/");
     listener.Start();
-    FSharpAsync.RunSynchronously<Unit>(WebManager.Serve<Unit>(listener, (Unit) null), FSharpOption<int>.None, FSharpOption<CancellationToken>.None);
+    FSharpAsync.RunSynchronously<Unit>(WebManager.Serve<Unit>(listener, null), FSharpOption<int>.None, FSharpOption<CancellationToken>.None);
     return 0;
   }
 }

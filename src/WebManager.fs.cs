@@ -22,12 +22,12 @@ public static partial class WebManager
   {
     // Delay defers the GetContextAsync call until the async is started, so building Serve does not
     // wait for a request.
-    return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<TResult>((FSharpFunc<Unit, FSharpAsync<TResult>>) new WebManager.ServeLoop<TResult>(listener));
+    return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<TResult>(new WebManager.ServeLoop<TResult>(listener));
   }
 
   internal static void handle(HttpListenerContext context)
   {
-    string[] segments = ArrayModule.Filter<string>((FSharpFunc<string, bool>) WebManager.IsNotEmpty.Instance, context.Request.Url.AbsolutePath.Split('/'));
+    string[] segments = ArrayModule.Filter<string>(WebManager.IsNotEmpty.Instance, context.Request.Url.AbsolutePath.Split('/'));
     byte[] bytes = Encoding.UTF8.GetBytes(string.Join("\n", segments));
     context.Response.ContentType = "text/plain";
     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -69,7 +69,7 @@ public static partial class WebManager
       // Re-entering Serve instead of looping keeps the server waiting forever; the async builder's
       // Delay and Bind run each round as a fresh continuation, so the recursion does not grow the
       // call stack. TResult is never produced, because the chain never ends normally.
-      return WebManager.Serve<TResult>(listener, (Unit) null);
+      return WebManager.Serve<TResult>(listener, null);
     }
   }
 
@@ -107,8 +107,8 @@ public static partial class WebManager
     {
       // Nothing here starts the listener; it must already be started or GetContextAsync fails.
       FSharpAsync<HttpListenerContext> fsharpAsync = FSharpAsync.AwaitTask<HttpListenerContext>(this.listener.GetContextAsync());
-      FSharpFunc<HttpListenerContext, FSharpAsync<TResult>> binder = (FSharpFunc<HttpListenerContext, FSharpAsync<TResult>>) new WebManager.HandleRequest<TResult>(this.listener);
-      return AsyncPrimitives.MakeAsync<TResult>((FSharpFunc<AsyncActivation<TResult>, AsyncReturn>) new WebManager.BindContext<TResult>(fsharpAsync, binder));
+      FSharpFunc<HttpListenerContext, FSharpAsync<TResult>> binder = new WebManager.HandleRequest<TResult>(this.listener);
+      return AsyncPrimitives.MakeAsync<TResult>(new WebManager.BindContext<TResult>(fsharpAsync, binder));
     }
   }
 }
