@@ -106,9 +106,7 @@ public static partial class WebManager
     public override FSharpAsync<TResult> Invoke(Unit unitVar)
     {
       // Nothing here starts the listener; it must already be started or GetContextAsync fails.
-      FSharpAsync<HttpListenerContext> fsharpAsync = FSharpAsync.AwaitTask<HttpListenerContext>(this.listener.GetContextAsync());
-      FSharpFunc<HttpListenerContext, FSharpAsync<TResult>> binder = new WebManager.HandleRequest<TResult>(this.listener);
-      return AsyncPrimitives.MakeAsync<TResult>(new WebManager.BindContext<TResult>(fsharpAsync, binder));
+      return AsyncPrimitives.MakeAsync<TResult>(new WebManager.BindContext<TResult>(FSharpAsync.AwaitTask<HttpListenerContext>(this.listener.GetContextAsync()), new WebManager.HandleRequest<TResult>(this.listener)));
     }
   }
 }
